@@ -1,0 +1,11 @@
+namespace PdfTool.Application.Splitting;
+
+/// <summary>
+/// Reasons a page specification fails to parse.
+/// </summary>
+public enum PageSpecError
+{
+    Empty,
+    InvalidNumber,
+    OutOfRange
+}

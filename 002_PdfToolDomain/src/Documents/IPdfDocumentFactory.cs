@@ -1,0 +1,10 @@
+namespace PdfTool.Domain.Documents;
+
+/// <summary>
+/// Password may be null for documents that are not encrypted.
+/// </summary>
+public interface IPdfDocumentFactory
+{
+    Task<IPdfDocument> OpenAsync(string path, string? password, CancellationToken ct);
+    Task<IPdfDocument> CreateEmptyAsync(CancellationToken ct);
+}

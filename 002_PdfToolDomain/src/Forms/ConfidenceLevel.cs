@@ -1,0 +1,11 @@
+namespace PdfTool.Domain.Forms;
+
+/// <summary>
+/// Ordered from most to least confident; High is the zero default.
+/// </summary>
+public enum ConfidenceLevel
+{
+    High = 0,
+    Medium = 1,
+    Low = 2,
+}

@@ -1,0 +1,13 @@
+using System.Windows.Controls;
+using PdfTool.Application.Services;
+
+namespace PdfTool.App.Pages;
+
+public partial class StampView : UserControl
+{
+    public StampView()
+    {
+        // Builds the page from its XAML; named elements stay null until this runs.
+        InitializeComponent();
+    }
+}
