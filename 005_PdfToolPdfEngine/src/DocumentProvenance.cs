@@ -12,12 +12,12 @@ public static class DocumentProvenance
     public const string ProductName = "Plico";
     public static string Creator { get; } = $"{ProductName} {ProductInfo.Version}";
 
-    public static void MarkCreated(PdfDocument document)
+    public static void MarkCreated(PdfSharp.Pdf.PdfDocument document)
     {
         document.Info.Creator = Creator;
     }
 
-    public static void MarkModified(PdfDocument document)
+    public static void MarkModified(PdfSharp.Pdf.PdfDocument document)
     {
         // An existing Creator is left as is, so only documents without one get this product's
         // name.

@@ -93,17 +93,17 @@ public sealed class HeaderFooterStamper : IHeaderFooterStamper
         double bandHeight) =>
         slot switch
         {
-            HeaderFooterSlot.TopLeft =>
+            HeaderFooterSlot.HeaderLeft =>
                 (new XRect(HorizontalMarginPoints, VerticalMarginPoints, innerWidth, bandHeight), XStringFormats.TopLeft),
-            HeaderFooterSlot.TopCenter =>
+            HeaderFooterSlot.HeaderCenter =>
                 (new XRect(HorizontalMarginPoints, VerticalMarginPoints, innerWidth, bandHeight), XStringFormats.TopCenter),
-            HeaderFooterSlot.TopRight =>
+            HeaderFooterSlot.HeaderRight =>
                 (new XRect(HorizontalMarginPoints, VerticalMarginPoints, innerWidth, bandHeight), XStringFormats.TopRight),
-            HeaderFooterSlot.BottomLeft =>
+            HeaderFooterSlot.FooterLeft =>
                 (new XRect(HorizontalMarginPoints, pageHeight - VerticalMarginPoints - bandHeight, innerWidth, bandHeight), XStringFormats.BottomLeft),
-            HeaderFooterSlot.BottomCenter =>
+            HeaderFooterSlot.FooterCenter =>
                 (new XRect(HorizontalMarginPoints, pageHeight - VerticalMarginPoints - bandHeight, innerWidth, bandHeight), XStringFormats.BottomCenter),
-            HeaderFooterSlot.BottomRight =>
+            HeaderFooterSlot.FooterRight =>
                 (new XRect(HorizontalMarginPoints, pageHeight - VerticalMarginPoints - bandHeight, innerWidth, bandHeight), XStringFormats.BottomRight),
             _ =>
                 (new XRect(HorizontalMarginPoints, VerticalMarginPoints, innerWidth, bandHeight), XStringFormats.TopLeft)

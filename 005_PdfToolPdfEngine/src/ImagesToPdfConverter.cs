@@ -40,14 +40,14 @@ public sealed class ImagesToPdfConverter : IImagesToPdfConverter
 
         try
         {
-            using var document = new PdfDocument();
+            using var document = new PdfSharp.Pdf.PdfDocument();
             foreach (string path in imagePaths)
             {
                 // Cancellation is checked per file only, so a file with many frames finishes
                 // before it stops.
                 ct.ThrowIfCancellationRequested();
                 using var collection = new MagickImageCollection(path);
-                foreach (IMagickImage<ushort> frame in collection)
+                foreach (IMagickImage<byte> frame in collection)
                 {
                     var ms = new MemoryStream();
                     streams.Add(ms);
@@ -84,7 +84,7 @@ public sealed class ImagesToPdfConverter : IImagesToPdfConverter
         }
     }
 
-    private static void AddPage(PdfDocument document, XImage image, ImagesToPdfOptions options)
+    private static void AddPage(PdfSharp.Pdf.PdfDocument document, XImage image, ImagesToPdfOptions options)
     {
         (double pageW, double pageH) = GetPageSizePoints(options, image);
         PdfPage page = document.AddPage();
@@ -164,7 +164,7 @@ public sealed class ImagesToPdfConverter : IImagesToPdfConverter
     /// </summary>
     private static (double Width, double Height) GetPageSizePoints(ImagesToPdfOptions options, XImage image)
     {
-        if (options.PageSize == PdfPageSizePreset.Image)
+        if (options.PageSize == PdfPageSizePreset.OriginalImageSize)
         {
             // Pixels are used one to one as points, so a 3000 pixel wide image gives a 3000 pt
             // page.

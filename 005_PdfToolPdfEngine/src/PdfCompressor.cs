@@ -23,9 +23,9 @@ public sealed class PdfCompressor : IPdfCompressor
     {
         (int maxDimension, int jpegQuality) = options.Mode switch
         {
-            CompressionMode.HighQuality => (3000, 90),
+            CompressionMode.Low => (3000, 90),
             CompressionMode.Balanced => (2000, 75),
-            CompressionMode.HighCompression => (1200, 45),
+            CompressionMode.Maximum => (1200, 45),
             _ => (2000, 75)
         };
 

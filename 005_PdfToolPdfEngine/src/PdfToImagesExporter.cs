@@ -30,7 +30,7 @@ public sealed class PdfToImagesExporter : IPdfToImagesExporter
         var number = (pageIndex + 1).ToString().PadLeft(totalPages.ToString().Length, '0');
         var extension = format switch
         {
-            ImageExportFormat.Jpg => "jpg",
+            ImageExportFormat.Jpeg => "jpg",
             ImageExportFormat.Tiff => "tiff",
             _ => "png",
         };
@@ -75,7 +75,7 @@ public sealed class PdfToImagesExporter : IPdfToImagesExporter
                             bitmap.Encode(output, SKEncodedImageFormat.Png, 100);
                         }
                         break;
-                    case ImageExportFormat.Jpg:
+                    case ImageExportFormat.Jpeg:
                         using (var output = File.Create(outputPath))
                         {
                             bitmap.Encode(output, SKEncodedImageFormat.Jpeg, options.JpegQuality);

@@ -89,7 +89,7 @@ public sealed class ThumbnailProvider : IThumbnailProvider
             try
             {
                 var (targetWidth, targetHeight) = ComputeTargetSize(document.Pages[pageIndex], size);
-                var renderOptions = new RenderOptions(targetWidth, targetHeight, AnnotationsEnabled: false);
+                var renderOptions = new RenderOptions(targetWidth, targetHeight, GrayScale: false);
                 var rendered = await _renderer.RenderPageAsync(document, pageIndex, renderOptions, ct);
 
                 // Caches before publishing so a later subscriber gets the image without rendering

@@ -55,7 +55,7 @@ public abstract class SingleFileOperation<TOptions> : IPdfOperation
     }
 
     public Task<OperationEstimate> EstimateAsync(PdfOperationContext context, CancellationToken ct) =>
-        Task.FromResult(new OperationEstimate(TimeSpan.Zero));
+        Task.FromResult(new OperationEstimate(TimeSpan.Zero, null));
 
     public async Task<OperationResult> ExecuteAsync(
         PdfOperationContext context,

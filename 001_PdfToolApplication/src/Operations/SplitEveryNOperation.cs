@@ -4,6 +4,8 @@ using PdfTool.Domain.Operations;
 
 namespace PdfTool.Application.Operations;
 
+public sealed record SplitEveryNOptions(int PagesPerFile);
+
 /// <summary>The split into files of N pages, into a folder: one file every N pages.</summary>
 public sealed class SplitEveryNOperation : SingleFileOperation<SplitEveryNOptions>
 {

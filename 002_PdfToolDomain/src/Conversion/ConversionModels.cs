@@ -1,6 +1,3 @@
-using PdfTool.Domain.Documents.Models;
-using PdfTool.Domain.Pdf.Results;
-
 namespace PdfTool.Domain.Conversion;
 
 /// <summary>

@@ -5,6 +5,6 @@ namespace PdfTool.Domain.Documents;
 /// </summary>
 public interface IPdfDocumentFactory
 {
-    Task<IPdfDocument> OpenAsync(string path, string? password, CancellationToken ct);
+    Task<IPdfDocument> OpenAsync(string path, string? password = null, CancellationToken cancellationToken = default);
     Task<IPdfDocument> CreateEmptyAsync(CancellationToken ct);
 }

@@ -5,8 +5,8 @@ namespace PdfTool.Domain.Documents;
 /// </summary>
 public enum RotationDegrees
 {
-    None = 0,
-    Clockwise90 = 90,
-    Clockwise180 = 180,
-    Clockwise270 = 270,
+    Rotate0 = 0,
+    Rotate90 = 90,
+    Rotate180 = 180,
+    Rotate270 = 270,
 }

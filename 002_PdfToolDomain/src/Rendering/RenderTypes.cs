@@ -11,7 +11,7 @@ public sealed record RenderedPage(
 public sealed record ThumbnailResult(
     int PageIndex,
     ThumbnailSize Size,
-    RenderedPage Bitmap,
+    RenderedPage? Bitmap,
     bool IsPlaceholder);
 
 public static class RenderSizing

@@ -26,7 +26,7 @@ public sealed class AcroFormDetector : IFormDetector
     private static FormKind DetectFormKind(string sourcePath)
     {
         using var document = PdfReader.Open(sourcePath, PdfDocumentOpenMode.Modify);
-        return HasAcroForm(document) ? FormKind.AcroForm : FormKind.Unknown;
+        return HasAcroForm(document) ? FormKind.AcroForm : FormKind.None;
     }
 
     private static IReadOnlyList<DetectedFormField> DetectFields(string sourcePath)
@@ -66,7 +66,7 @@ public sealed class AcroFormDetector : IFormDetector
         return fields;
     }
 
-    private static bool HasAcroForm(PdfDocument document)
+    private static bool HasAcroForm(PdfSharp.Pdf.PdfDocument document)
         => document.Internals.Catalog.Elements.ContainsKey("/AcroForm");
 
     /// <summary>
@@ -107,18 +107,18 @@ public sealed class AcroFormDetector : IFormDetector
         {
             PdfTextField text => new DetectedFormField(name, label, FormFieldKind.Text, text.Text, text.ReadOnly),
             PdfCheckBoxField check => new DetectedFormField(name, label, FormFieldKind.CheckBox, check.Checked ? "true" : "false", check.ReadOnly),
-            PdfRadioButtonField radio => new DetectedFormField(name, label, FormFieldKind.RadioButton, radio.SelectedIndex.ToString(), radio.ReadOnly),
+            PdfRadioButtonField radio => new DetectedFormField(name, label, FormFieldKind.RadioGroup, radio.SelectedIndex.ToString(), radio.ReadOnly),
             PdfComboBoxField combo => new DetectedFormField(name, label, FormFieldKind.ComboBox, GetRawValue(combo), combo.ReadOnly),
             PdfListBoxField list => new DetectedFormField(name, label, FormFieldKind.ListBox, GetRawValue(list), list.ReadOnly),
             PdfPushButtonField or PdfSignatureField => null,
-            _ => new DetectedFormField(name, label, FormFieldKind.Unknown, GetRawValue(field), field.ReadOnly),
+            _ => new DetectedFormField(name, label, FormFieldKind.Unsupported, GetRawValue(field), field.ReadOnly),
         };
     }
 
     private static string? GetRawValue(PdfAcroField field)
         => field.Elements.TryGetString(PdfAcroField.Keys.V, out var value) ? value : null;
 
-    private static Dictionary<PdfObjectID, int> MapWidgetsToPages(PdfDocument document)
+    private static Dictionary<PdfObjectID, int> MapWidgetsToPages(PdfSharp.Pdf.PdfDocument document)
     {
         var result = new Dictionary<PdfObjectID, int>();
         for (var p = 0; p < document.PageCount; p++)
@@ -141,7 +141,7 @@ public sealed class AcroFormDetector : IFormDetector
         return result;
     }
 
-    private static int? FindPage(PdfAcroField field, PdfDocument document, Dictionary<PdfObjectID, int> widgetPages)
+    private static int? FindPage(PdfAcroField field, PdfSharp.Pdf.PdfDocument document, Dictionary<PdfObjectID, int> widgetPages)
     {
         var reference = field.Reference;
         // First try the field's own object as a widget listed in a page's annotations.
