@@ -47,3 +47,23 @@ public sealed class EnumEqualsConverter : IValueConverter
     public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) =>
         value is true ? parameter : Binding.DoNothing;
 }
+
+/// <summary>true -> Collapsed, false -> Visible.</summary>
+public sealed class InverseBooleanToVisibilityConverter : IValueConverter
+{
+    public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) =>
+        value is true ? Visibility.Collapsed : Visibility.Visible;
+
+    public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) =>
+        throw new NotSupportedException();
+}
+
+/// <summary>An enum value -> its label, the `Enum_{Type}_{Value}` key of the current language.</summary>
+public sealed class EnumTextConverter : IValueConverter
+{
+    public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) =>
+        value is Enum e ? Localization.Loc.Service[$"Enum_{e.GetType().Name}_{e}"] : "";
+
+    public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) =>
+        throw new NotSupportedException();
+}

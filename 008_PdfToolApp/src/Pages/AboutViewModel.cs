@@ -12,6 +12,9 @@ using PdfTool.Domain.Updates;
 
 namespace PdfTool.App.Pages;
 
+/// <summary>A third-party component of the build, with its version and licence identifier.</summary>
+public sealed record ThirdPartyComponent(string Name, string Version, string License);
+
 /// <summary>The lifecycle of a self-update as shown on the About page.</summary>
 public enum UpdateState
 {
@@ -92,14 +95,13 @@ public sealed partial class AboutViewModel : ObservableObject
     public static IReadOnlyList<ThirdPartyComponent> AllComponents { get; } =
     [
         new("PDFium", "152.0.7961", "BSD-3-Clause, Apache-2.0"),
-        new("PDFtoImage", "5.4.0", "MIT"),
+        new("PDFtoImage", "5.3.0", "MIT"),
         new("PDFsharp", "6.2.4", "MIT"),
         new("SkiaSharp", "4.150.1", "MIT"),
         new("Magick.NET / ImageMagick", "14.17.2", "Apache-2.0"),
         new("CommunityToolkit.Mvvm", "8.4.2", "MIT"),
         new("Microsoft.Extensions.DependencyInjection", "9.0.0", "MIT"),
         new("System.Security.Cryptography.ProtectedData", "10.0.12", "MIT"),
-        new("VirtualizingWrapPanel", "2.5.4", "MIT"),
         new("Velopack", "1.2.161", "MIT"),
     ];
 

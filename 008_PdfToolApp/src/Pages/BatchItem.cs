@@ -44,9 +44,9 @@ public sealed partial class BatchItem : ObservableObject
     public JobId? JobId { get; set; }
 
     /// <summary>
-    /// Pending counts as active as well as Running, so a queued file is never treated as finished.
+    /// Queued counts as active as well as Processing, so a queued file is never treated as finished.
     /// </summary>
-    public bool IsActive => Status is BatchItemStatus.Pending or BatchItemStatus.Running;
+    public bool IsActive => Status is BatchItemStatus.Queued or BatchItemStatus.Processing;
 
-    public bool IsFinished => Status is BatchItemStatus.Done or BatchItemStatus.Failed or BatchItemStatus.Skipped;
+    public bool IsFinished => Status is BatchItemStatus.Completed or BatchItemStatus.Failed or BatchItemStatus.Cancelled;
 }

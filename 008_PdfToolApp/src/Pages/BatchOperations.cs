@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using PdfTool.Application.Batch;
 using PdfTool.Application.Operations;
-using PdfTool.Infrastructure.LlmProviders;
 
 namespace PdfTool.App.Pages;
 

@@ -156,7 +156,7 @@ public sealed partial class CompressViewModel : ObservableObject, INavigationAwa
         using var _ = _status.BeginActivity(_loc.Format("Compress_Status_Compressing", SourceName ?? ""));
         try
         {
-            var outcome = await _compressor.CompressAsync(source, new CompressOptions(Mode, Grayscale), OutputPath);
+            var outcome = await _compressor.CompressAsync(source, new CompressOptions(Mode, Grayscale), OutputPath, CancellationToken.None);
             // A reported failure and a thrown exception reach the user as the same failure
             // message.
             Result = outcome.Success ? DescribeResult(outcome) : _messages.OperationFailed("Compress_Result_Failed", outcome.Error);

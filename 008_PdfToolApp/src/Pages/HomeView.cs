@@ -5,7 +5,7 @@ namespace PdfTool.App.Pages;
 public partial class HomeView : UserControl
 {
     /// <summary>
-    /// Start page; its XAML declares only an empty Grid, so nothing shows.
+    /// Start page: open a PDF (button or drop) and the tools, basic and smart.
     /// </summary>
     public HomeView()
     {

@@ -68,19 +68,3 @@ public enum SplitMode
     SinglePages,
     ExtractPages
 }
-
-/// <summary>State of the application update check.</summary>
-public enum UpdateState
-{
-    /// <summary>
-    /// NotSupported covers installs where updates cannot be checked; Failed can follow both
-    /// Checking and Downloading.
-    /// </summary>
-    NotSupported,
-    Idle,
-    Checking,
-    UpToDate,
-    Available,
-    Downloading,
-    Failed
-}

@@ -7,13 +7,6 @@ using PdfTool.App.Services;
 
 namespace PdfTool.App.Pages;
 
-/// <summary>Where a page saves its result — a single <b>folder</b> or a single <b>PDF file</b>.</summary>
-public enum OutputKind
-{
-    Folder,
-    File,
-}
-
 /// <summary>
 /// The "save here" half of a tool page: a bound path with a [Browse…] command, plus the checks
 /// every tool runs before processing — the target must exist, a written file must not be one of
@@ -44,7 +37,7 @@ public sealed partial class OutputTarget : ObservableObject
 
     /// <summary>
     /// A default folder the target follows. Ignored once the user has picked a target themselves.
-    /// For a <see cref="OutputKind.File"/> target, <paramref name="fileName"/> names the suggested
+    /// For a <see cref="OutputKind.PdfFile"/> target, <paramref name="fileName"/> names the suggested
     /// file inside the suggested folder.
     /// </summary>
     public void Suggest(string folder, string? fileName = null)

@@ -121,7 +121,7 @@ public sealed partial class PdfToImagesViewModel : ObservableObject
         try
         {
             var options = new PdfToImagesOptions(pages, Dpi, Format, JpegQuality, Output.Path!, prefix);
-            var outcomes = await _exporter.ExportAsync(path, options);
+            var outcomes = await _exporter.ExportAsync(path, options, CancellationToken.None);
             var successes = outcomes.Count(r => r.Success);
             var failures = outcomes.Count - successes;
 
@@ -140,7 +140,7 @@ public sealed partial class PdfToImagesViewModel : ObservableObject
         }
         catch (Exception ex)
         {
-            Result = _messages.OperationFailed("PdfToImages_Result_Failed", ex: ex);
+            Result = _messages.OperationFailed("PdfToImages_Result_Failed", exception: ex);
         }
         finally
         {

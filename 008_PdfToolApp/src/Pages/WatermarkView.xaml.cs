@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using PdfTool.Application.Services;
 
 namespace PdfTool.App.Pages;
 

@@ -94,7 +94,7 @@ public sealed class DialogService(ILocalizationService loc) : IDialogService
         Ask(loc["Dialog_DeleteProfile_Text"], loc["Dialog_DeleteProfile_Title"],
             MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes;
 
-    public (CropRegion Region, PageBoxKind ReferenceBox)? AskCrop(
+    public (CropRegion Region, PageBoxKind Box)? AskCrop(
         double pageWidthPoints, double pageHeightPoints)
     {
         // The crop window is given the same possibly-null owner as the message boxes.

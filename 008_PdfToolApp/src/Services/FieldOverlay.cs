@@ -48,3 +48,6 @@ public static class FieldOverlay
 
     private static double Clamp(double value) => Math.Clamp(value, 0, 1);
 }
+
+/// <summary>A rectangle in page fractions (0..1), origin top-left, for drawing over a scaled page image.</summary>
+public readonly record struct NormalizedRect(double X, double Y, double Width, double Height);

@@ -1,3 +1,4 @@
+using System.IO;
 using PdfTool.Application.Files;
 
 namespace PdfTool.App.Services;
