@@ -1,0 +1,8 @@
+using System.Windows.Controls;
+
+namespace PdfTool.App.Pages;
+
+public partial class BatchView : UserControl
+{
+    public BatchView() => InitializeComponent();
+}

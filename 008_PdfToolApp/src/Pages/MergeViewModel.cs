@@ -1,0 +1,7 @@
+namespace PdfTool.App.Pages;
+
+// PLACEHOLDER until the Merge page is written.
+public sealed class MergeViewModel
+{
+
+}

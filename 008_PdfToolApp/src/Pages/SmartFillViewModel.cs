@@ -1,0 +1,7 @@
+namespace PdfTool.App.Pages;
+
+// PLACEHOLDER until the SmartFill page is written.
+public sealed class SmartFillViewModel
+{
+
+}
