@@ -2,6 +2,9 @@ using System.Runtime.CompilerServices;
 using ImageMagick;
 using PdfSharp.Drawing;
 using PdfSharp.Fonts;
+using PdfSharp.Pdf.Content;
+using PdfSharp.Pdf.Content.Objects;
+using PdfSharp.Pdf.IO;
 
 namespace PdfTool.Tests;
 
@@ -46,4 +49,19 @@ internal static class TestFiles
         image.Write(path);
         return path;
     }
+
+    /// <summary>The text strings on each page, read from its content (PDFsharp writes them as plain strings).</summary>
+    public static string[] Texts(string path)
+    {
+        using var document = PdfReader.Open(path, PdfDocumentOpenMode.Import);
+        return document.Pages.Cast<PdfSharp.Pdf.PdfPage>().Select(page => string.Join(" ", Strings(ContentReader.ReadContent(page)))).ToArray();
+    }
+
+    private static IEnumerable<string> Strings(CObject item) => item switch
+    {
+        CSequence sequence => sequence.SelectMany(Strings),
+        COperator op => op.Operands.SelectMany(Strings),
+        CString text => [text.Value],
+        _ => [],
+    };
 }
