@@ -99,9 +99,9 @@ public sealed partial class OrganizeViewModel : ObservableObject
     /// <summary>
     /// True when the open document may be replaced: it has no unsaved changes, or the person saves
     /// them (through Save As for a document with no file) or discards them. Cancel, or a save that
-    /// fails or is cancelled, keeps it.
+    /// fails or is cancelled, keeps it. The shell's close guard asks the same.
     /// </summary>
-    private async Task<bool> ResolveUnsavedChangesAsync()
+    public async Task<bool> ResolveUnsavedChangesAsync()
     {
         if (_workspace.CurrentDocument is not { HasUnsavedChanges: true }) return true;
         return _dialogs.ConfirmUnsavedChanges(DocumentName ?? _loc["Organize_Untitled"]) switch

@@ -1,11 +1,8 @@
-using System.IO;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using PdfTool.App.Localization;
 using PdfTool.App.Pages;
 using PdfTool.App.Services;
-using PdfTool.Application.Documents;
-using PdfTool.Domain.Documents;
 using PdfTool.Domain.Jobs;
 
 namespace PdfTool.App.Shell;
@@ -18,12 +15,10 @@ public sealed partial class ShellViewModel : ObservableObject, ICloseGuard
 {
     private readonly NavigationService _navigation;
     private readonly Func<AppPage, object> _pages;
-    private readonly DocumentWorkspaceService _workspace;
+    private readonly OrganizeViewModel _organize;
     private readonly IDialogService _dialogs;
     private readonly IShellLauncher _shell;
     private readonly IJobEngine _jobs;
-    private readonly ILocalizationService _loc;
-    private readonly UserMessages _messages;
 
     [ObservableProperty] private bool _isNarrow;
     [ObservableProperty] private object? _currentPage;
@@ -33,21 +28,18 @@ public sealed partial class ShellViewModel : ObservableObject, ICloseGuard
         NavigationService navigation,
         Func<AppPage, object> pages,
         IStatusService status,
-        DocumentWorkspaceService workspace,
+        OrganizeViewModel organize,
         IDialogService dialogs,
         IShellLauncher shell,
         IJobEngine jobs,
-        ILocalizationService loc,
-        UserMessages messages)
+        ILocalizationService loc)
     {
         _navigation = navigation;
         _pages = pages;
-        _workspace = workspace;
+        _organize = organize;
         _dialogs = dialogs;
         _shell = shell;
         _jobs = jobs;
-        _loc = loc;
-        _messages = messages;
         Status = status;
         NavigationItems = NavigationCatalog.Items.Select(item => new ToolEntry(item, loc)).ToList();
         // Also raised when the page already shown is asked for again with another section.
@@ -86,39 +78,13 @@ public sealed partial class ShellViewModel : ObservableObject, ICloseGuard
     private void OpenFolder(string path) => _shell.OpenFolder(path);
 
     /// <summary>
-    /// Asks about an unsaved workspace document (Save saves it, Discard closes, Cancel keeps the
-    /// window), then about a running batch, which is cancelled when the person agrees to stop it.
+    /// Asks about an unsaved workspace document as Organize does (Save saves it, Discard closes,
+    /// Cancel keeps the window), then about a running batch, which is cancelled when the person
+    /// agrees to stop it.
     /// </summary>
     public async Task<bool> CanCloseAsync()
     {
-        if (_workspace.CurrentDocument is { HasUnsavedChanges: true } document)
-        {
-            var name = document.SourcePath is { } path ? Path.GetFileName(path) : _loc["Organize_Untitled"];
-            switch (_dialogs.ConfirmUnsavedChanges(name))
-            {
-                case UnsavedChangesChoice.Cancel:
-                    return false;
-                case UnsavedChangesChoice.Save:
-                    // A document with no file of its own is saved through Save As.
-                    SaveResult saved;
-                    if (document.SourcePath is null)
-                    {
-                        if (_dialogs.SavePdf(name) is not { } target) return false;
-                        saved = await _workspace.SaveAsAsync(target, CancellationToken.None);
-                    }
-                    else
-                    {
-                        saved = await _workspace.SaveAsync(CancellationToken.None);
-                    }
-
-                    if (!saved.Success)
-                    {
-                        Status.Show(_messages.OperationFailed("Organize_Result_SaveFailed", saved.Error));
-                        return false;
-                    }
-                    break;
-            }
-        }
+        if (!await _organize.ResolveUnsavedChangesAsync()) return false;
 
         if (_pages(AppPage.Batch) is BatchViewModel { IsRunning: true })
         {
