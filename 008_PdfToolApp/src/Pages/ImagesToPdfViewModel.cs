@@ -1,4 +1,3 @@
-using System.Collections.ObjectModel;
 using System.IO;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -47,29 +46,26 @@ public sealed partial class ImagesToPdfViewModel : ObservableObject
         Orientations = EnumOptions.For<PageOrientation>(loc);
         FitModes = EnumOptions.For<ImageFitMode>(loc);
 
-        // Adding, removing and moving all change what the commands can do, and the first image
+        // Adding and removing change whether Convert can run, and the first image
         // decides where the PDF is suggested.
-        Images.CollectionChanged += (_, _) =>
+        Images.Items.CollectionChanged += (_, _) =>
         {
-            NotifyListCommands();
-            if (Images.Count > 0 && Path.GetDirectoryName(Images[0].Path) is { } folder)
-                Output.Suggest(folder, Path.GetFileNameWithoutExtension(Images[0].Path) + ".pdf");
+            ConvertCommand.NotifyCanExecuteChanged();
+            if (Images.Items.Count > 0 && Path.GetDirectoryName(Images.Items[0].Path) is { } folder)
+                Output.Suggest(folder, Path.GetFileNameWithoutExtension(Images.Items[0].Path) + ".pdf");
         };
         // CanConvert reads Output.HasPath.
         Output.PropertyChanged += (_, _) => ConvertCommand.NotifyCanExecuteChanged();
     }
 
     /// <summary>The images to convert; their order is the page order.</summary>
-    public ObservableCollection<MergeFileEntry> Images { get; } = [];
+    public FileList Images { get; } = new();
 
     public OutputTarget Output { get; }
 
     public IReadOnlyList<LocalizedEntry<PdfPageSizePreset>> PageSizes { get; }
     public IReadOnlyList<LocalizedEntry<PageOrientation>> Orientations { get; }
     public IReadOnlyList<LocalizedEntry<ImageFitMode>> FitModes { get; }
-
-    /// <summary>The selected row by position, so an image listed twice moves as the row picked.</summary>
-    [ObservableProperty] private int _selectedIndex = -1;
 
     [ObservableProperty] private PdfPageSizePreset _pageSize = ImagesToPdfOptions.Default.PageSize;
     [ObservableProperty] private PageOrientation _orientation = ImagesToPdfOptions.Default.Orientation;
@@ -87,8 +83,6 @@ public sealed partial class ImagesToPdfViewModel : ObservableObject
     private bool _isConverting;
 
     [ObservableProperty] private UserMessage? _result;
-
-    partial void OnSelectedIndexChanged(int value) => NotifyListCommands();
 
     // Editing a validated option clears the previous validation message.
     partial void OnPageSizeChanged(PdfPageSizePreset value) => OptionsError = null;
@@ -114,37 +108,9 @@ public sealed partial class ImagesToPdfViewModel : ObservableObject
         foreach (var path in paths.Where(File.Exists))
         {
             var size = FileSizes.Format(new FileInfo(path).Length, _loc);
-            Images.Add(new MergeFileEntry(path, _loc.Format("Common_FileDetails", size, Path.GetDirectoryName(path))));
+            Images.Items.Add(new MergeFileEntry(path, _loc.Format("Common_FileDetails", size, Path.GetDirectoryName(path))));
         }
     }
-
-    [RelayCommand(CanExecute = nameof(HasSelection))]
-    private void Remove()
-    {
-        var index = SelectedIndex;
-        Images.RemoveAt(index);
-        // The next row (or the new last one) is selected, so several rows can be removed in turn.
-        SelectedIndex = Math.Min(index, Images.Count - 1);
-    }
-
-    [RelayCommand(CanExecute = nameof(CanMoveUp))]
-    private void MoveUp() => MoveSelected(-1);
-
-    [RelayCommand(CanExecute = nameof(CanMoveDown))]
-    private void MoveDown() => MoveSelected(1);
-
-    private void MoveSelected(int offset)
-    {
-        var index = SelectedIndex;
-        Images.Move(index, index + offset);
-        SelectedIndex = index + offset;
-    }
-
-    private bool HasSelection() => SelectedIndex >= 0 && SelectedIndex < Images.Count;
-
-    private bool CanMoveUp() => HasSelection() && SelectedIndex > 0;
-
-    private bool CanMoveDown() => HasSelection() && SelectedIndex < Images.Count - 1;
 
     [RelayCommand]
     private void DismissResult() => Result = null;
@@ -153,7 +119,7 @@ public sealed partial class ImagesToPdfViewModel : ObservableObject
     private async Task ConvertAsync()
     {
         // The list is read once, so the PDF keeps this page order even if the list changes meanwhile.
-        var inputs = Images.Select(i => i.Path).ToArray();
+        var inputs = Images.Items.Select(i => i.Path).ToArray();
         if (inputs.Length == 0 || !ValidateOptions() || !Output.Validate(inputs) || !Output.ConfirmOverwrite()) return;
 
         IsConverting = true;
@@ -174,7 +140,7 @@ public sealed partial class ImagesToPdfViewModel : ObservableObject
         finally { IsConverting = false; }
     }
 
-    private bool CanConvert() => Images.Count > 0 && !IsConverting && Output.HasPath;
+    private bool CanConvert() => Images.Items.Count > 0 && !IsConverting && Output.HasPath;
 
     /// <summary>
     /// The margin must be 0–144 pt; a custom page must be at most 14400 pt a side and wider and
@@ -192,11 +158,4 @@ public sealed partial class ImagesToPdfViewModel : ObservableObject
         return OptionsError == null;
     }
 
-    private void NotifyListCommands()
-    {
-        RemoveCommand.NotifyCanExecuteChanged();
-        MoveUpCommand.NotifyCanExecuteChanged();
-        MoveDownCommand.NotifyCanExecuteChanged();
-        ConvertCommand.NotifyCanExecuteChanged();
-    }
 }

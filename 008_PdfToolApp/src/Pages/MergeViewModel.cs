@@ -1,4 +1,3 @@
-using System.Collections.ObjectModel;
 using System.IO;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -39,35 +38,27 @@ public sealed partial class MergeViewModel : ObservableObject
 
         Output = new OutputTarget(OutputKind.PdfFile, dialogs, loc);
 
-        // Adding, removing and moving all change what the commands can do, and the first file
+        // Adding and removing change whether Merge can run, and the first file
         // decides where the merged file is suggested.
-        Files.CollectionChanged += (_, _) =>
+        Files.Items.CollectionChanged += (_, _) =>
         {
-            NotifyListCommands();
-            if (Files.Count > 0 && Path.GetDirectoryName(Files[0].Path) is { } folder)
-                Output.Suggest(folder, _loc.Format("Merge_DefaultFileName", Path.GetFileNameWithoutExtension(Files[0].Path)));
+            MergeCommand.NotifyCanExecuteChanged();
+            if (Files.Items.Count > 0 && Path.GetDirectoryName(Files.Items[0].Path) is { } folder)
+                Output.Suggest(folder, _loc.Format("Merge_DefaultFileName", Path.GetFileNameWithoutExtension(Files.Items[0].Path)));
         };
         // CanMerge reads Output.HasPath.
         Output.PropertyChanged += (_, _) => MergeCommand.NotifyCanExecuteChanged();
     }
 
     /// <summary>The files to merge; their order is the order of the merged pages.</summary>
-    public ObservableCollection<MergeFileEntry> Files { get; } = [];
+    public FileList Files { get; } = new();
 
     public OutputTarget Output { get; }
-
-    /// <summary>
-    /// The selected row by position, so a file listed twice is still moved or removed as the row
-    /// the person picked.
-    /// </summary>
-    [ObservableProperty] private int _selectedIndex = -1;
 
     [ObservableProperty, NotifyCanExecuteChangedFor(nameof(MergeCommand))]
     private bool _isMerging;
 
     [ObservableProperty] private UserMessage? _result;
-
-    partial void OnSelectedIndexChanged(int value) => NotifyListCommands();
 
     [RelayCommand]
     private Task AddAsync() => AddFilesAsync(_dialogs.OpenPdfs());
@@ -92,7 +83,7 @@ public sealed partial class MergeViewModel : ObservableObject
                 await using (var document = await _factory.OpenAsync(path))
                     pageCount = document.PageCount;
                 var size = FileSizes.Format(new FileInfo(path).Length, _loc);
-                Files.Add(new MergeFileEntry(path,
+                Files.Items.Add(new MergeFileEntry(path,
                     _loc.Format("Common_FileDetailsWithPages", size, pageCount, Path.GetDirectoryName(path))));
             }
             catch (Exception ex)
@@ -105,34 +96,6 @@ public sealed partial class MergeViewModel : ObservableObject
         }
     }
 
-    [RelayCommand(CanExecute = nameof(HasSelection))]
-    private void Remove()
-    {
-        var index = SelectedIndex;
-        Files.RemoveAt(index);
-        // The next row (or the new last one) is selected, so several rows can be removed in turn.
-        SelectedIndex = Math.Min(index, Files.Count - 1);
-    }
-
-    [RelayCommand(CanExecute = nameof(CanMoveUp))]
-    private void MoveUp() => MoveSelected(-1);
-
-    [RelayCommand(CanExecute = nameof(CanMoveDown))]
-    private void MoveDown() => MoveSelected(1);
-
-    private void MoveSelected(int offset)
-    {
-        var index = SelectedIndex;
-        Files.Move(index, index + offset);
-        SelectedIndex = index + offset;
-    }
-
-    private bool HasSelection() => SelectedIndex >= 0 && SelectedIndex < Files.Count;
-
-    private bool CanMoveUp() => HasSelection() && SelectedIndex > 0;
-
-    private bool CanMoveDown() => HasSelection() && SelectedIndex < Files.Count - 1;
-
     [RelayCommand]
     private void DismissResult() => Result = null;
 
@@ -140,7 +103,7 @@ public sealed partial class MergeViewModel : ObservableObject
     private async Task MergeAsync()
     {
         // The list is read once, so the merge keeps this order even if the list changes meanwhile.
-        var inputs = Files.Select(f => f.Path).ToArray();
+        var inputs = Files.Items.Select(f => f.Path).ToArray();
         if (inputs.Length < 2 || !Output.Validate(inputs) || !Output.ConfirmOverwrite()) return;
 
         IsMerging = true;
@@ -158,13 +121,6 @@ public sealed partial class MergeViewModel : ObservableObject
     }
 
     /// <summary>A merge needs at least two files and somewhere to write.</summary>
-    private bool CanMerge() => Files.Count >= 2 && !IsMerging && Output.HasPath;
+    private bool CanMerge() => Files.Items.Count >= 2 && !IsMerging && Output.HasPath;
 
-    private void NotifyListCommands()
-    {
-        RemoveCommand.NotifyCanExecuteChanged();
-        MoveUpCommand.NotifyCanExecuteChanged();
-        MoveDownCommand.NotifyCanExecuteChanged();
-        MergeCommand.NotifyCanExecuteChanged();
-    }
 }
