@@ -98,7 +98,7 @@ public sealed partial class BatchViewModel : ObservableObject
     [ObservableProperty] private UserMessage? _result;
 
     [ObservableProperty, NotifyCanExecuteChangedFor(nameof(SavePresetCommand))] private string _presetName = "";
-    [ObservableProperty, NotifyCanExecuteChangedFor(nameof(LoadPresetCommand))] private BatchPreset? _selectedPreset;
+    [ObservableProperty, NotifyCanExecuteChangedFor(nameof(LoadPresetCommand), nameof(DeletePresetCommand))] private BatchPreset? _selectedPreset;
 
     // Export images and Split both write a folder, which only the last step may do: choosing one
     // drops the other.
@@ -225,13 +225,32 @@ public sealed partial class BatchViewModel : ObservableObject
 
     private bool CanSavePreset() => !string.IsNullOrWhiteSpace(PresetName);
 
-    [RelayCommand(CanExecute = nameof(CanLoadPreset))]
+    [RelayCommand(CanExecute = nameof(HasSelectedPreset))]
     private void LoadPreset()
     {
         if (SelectedPreset is { } preset) Apply(preset);
     }
 
-    private bool CanLoadPreset() => SelectedPreset is not null;
+    /// <summary>Deletes the selected preset, so it is no longer kept across restarts.</summary>
+    [RelayCommand(CanExecute = nameof(HasSelectedPreset))]
+    private void DeletePreset()
+    {
+        if (SelectedPreset is not { } preset) return;
+        try
+        {
+            _presetStore.Save(Presets.Where(p => p != preset).ToList());
+        }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+        {
+            Result = _messages.OperationFailed("Batch_Preset_DeleteFailed", exception: ex);
+            return;
+        }
+
+        Presets.Remove(preset);
+        SelectedPreset = null;
+    }
+
+    private bool HasSelectedPreset() => SelectedPreset is not null;
 
     private BatchPreset Current(string name) => new(
         name, Chosen(), CompressMode, Grayscale, WatermarkText, WatermarkFontSize, WatermarkOpacityPercent,
