@@ -208,15 +208,7 @@ public sealed partial class BatchViewModel : ObservableObject
         var index = presets.FindIndex(p => string.Equals(p.Name, preset.Name, StringComparison.CurrentCultureIgnoreCase));
         if (index >= 0) presets[index] = preset;
         else presets.Add(preset);
-        try
-        {
-            _presetStore.Save(presets);
-        }
-        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
-        {
-            Result = _messages.OperationFailed("Batch_Preset_SaveFailed", exception: ex);
-            return;
-        }
+        if (!TrySavePresets(presets, "Batch_Preset_SaveFailed")) return;
 
         if (index >= 0) Presets[index] = preset;
         else Presets.Add(preset);
@@ -236,18 +228,25 @@ public sealed partial class BatchViewModel : ObservableObject
     private void DeletePreset()
     {
         if (SelectedPreset is not { } preset) return;
-        try
-        {
-            _presetStore.Save(Presets.Where(p => p != preset).ToList());
-        }
-        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
-        {
-            Result = _messages.OperationFailed("Batch_Preset_DeleteFailed", exception: ex);
-            return;
-        }
+        if (!TrySavePresets(Presets.Where(p => p != preset).ToList(), "Batch_Preset_DeleteFailed")) return;
 
         Presets.Remove(preset);
         SelectedPreset = null;
+    }
+
+    /// <summary>Saves the whole list; on failure shows the message under <paramref name="failedKey"/>.</summary>
+    private bool TrySavePresets(IReadOnlyList<BatchPreset> presets, string failedKey)
+    {
+        try
+        {
+            _presetStore.Save(presets);
+            return true;
+        }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+        {
+            Result = _messages.OperationFailed(failedKey, exception: ex);
+            return false;
+        }
     }
 
     private bool HasSelectedPreset() => SelectedPreset is not null;
