@@ -34,6 +34,8 @@ public sealed class PdfCompressor : IPdfCompressor
             long originalSize = new FileInfo(sourcePath).Length;
             using var document = PdfReader.Open(sourcePath, PdfDocumentOpenMode.Modify);
             var optimized = 0;
+            // An image shown on many pages is one object: it is re-encoded once.
+            var seen = new HashSet<PdfDictionary>(ReferenceEqualityComparer.Instance);
 
             foreach (PdfPage page in document.Pages)
             {
@@ -48,7 +50,7 @@ public sealed class PdfCompressor : IPdfCompressor
                 foreach (string key in xObjects.Elements.Keys.ToList())
                 {
                     PdfDictionary? xObject = xObjects.Elements.GetDictionary(key);
-                    if (xObject is null || GetNameSafe(xObject, "/Subtype") != "/Image")
+                    if (xObject is null || GetNameSafe(xObject, "/Subtype") != "/Image" || !seen.Add(xObject))
                     {
                         continue;
                     }

@@ -38,13 +38,19 @@ public class OperationsTests
         var source = Path.Combine(_folder, "photo.pdf");
         using (var document = new PdfSharp.Pdf.PdfDocument())
         {
-            using (var gfx = XGraphics.FromPdfPage(document.AddPage()))
-            using (var image = XImage.FromFile(TestFiles.Image(_folder, 1600, 1200)))
+            using var image = XImage.FromFile(TestFiles.Image(_folder, 1600, 1200));
+            foreach (var page in new[] { document.AddPage(), document.AddPage() })
+            {
+                using var gfx = XGraphics.FromPdfPage(page);
                 gfx.DrawImage(image, 0, 0, 400, 300);
+            }
             document.Save(source);
         }
 
         var result = await Run.Operation(new CompressOperation(new PdfCompressor()), source, _folder, new CompressOptions(CompressionMode.Maximum));
+        // Both pages show one image object, which is re-encoded once.
+        var direct = await new PdfCompressor().CompressAsync(source, new CompressOptions(CompressionMode.Maximum), Path.Combine(_folder, "direct.pdf"), default);
+        Assert.Equal(1, direct.ImagesRecompressed);
 
         Assert.True(result.Success, result.Error);
         Assert.True(new FileInfo(result.OutputPath!).Length < new FileInfo(source).Length / 2);
