@@ -48,7 +48,8 @@ public sealed class AcroFormFillWriter : IFormFillWriter
                 catch
                 {
                     // A setter that throws does not abort the fill; the field is treated like an
-                    // unsupported one and left for the viewer to redraw.
+                    // unsupported one: its raw /V is written and left for the viewer to redraw.
+                    field.Elements.SetString("/V", value);
                     needAppearances = true;
                 }
             }
