@@ -109,8 +109,9 @@ public partial class MainWindow : Window
             SystemParameters.VirtualScreenLeft, SystemParameters.VirtualScreenTop,
             SystemParameters.VirtualScreenWidth, SystemParameters.VirtualScreenHeight);
         // A slim horizontal band near the title bar: enough of it on a screen to
-        // locate and drag the window back, without caring where the height lands.
-        var band = new Rect(bounds.Left, bounds.Top, bounds.Width, 32d);
+        // locate and drag the window back, without caring where the height lands. A negative
+        // width is clamped, since Rect throws on it before the size check below can refuse it.
+        var band = new Rect(bounds.Left, bounds.Top, Math.Max(bounds.Width, 0d), 32d);
         // A zero or negative size counts as no stored placement.
         return bounds.Width > 0 && bounds.Height > 0 && virtualScreen.IntersectsWith(band);
     }
