@@ -202,9 +202,8 @@ public sealed partial class AboutViewModel : ObservableObject
         if (!await _closeGuard.CanCloseAsync())
             return; // a batch is running; installing replaces the app under it
 
-        // DownloadAndApplyAsync returns only on failure or when nothing is swapped in, so State is
-        // set back only in the catch; after success it stays Downloading, which keeps both
-        // commands disabled.
+        // After a successful swap the process restarts; DownloadAndApplyAsync returns only when
+        // nothing was swapped in, so the update is offered again, or throws, which sets Failed.
         State = UpdateState.Downloading;
         try
         {
@@ -212,6 +211,7 @@ public sealed partial class AboutViewModel : ObservableObject
                 update,
                 new Progress<double>(p => DownloadPercent = p),
                 CancellationToken.None);
+            State = UpdateState.Available;
         }
         catch (Exception ex)
         {
