@@ -47,9 +47,17 @@ public sealed class DocumentWorkspaceService : IAsyncDisposable
         var source = await _documentFactory.OpenAsync(path, null, ct);
         // Every page in order: a 3-page source gives indexes 0, 1, 2 and returns 3.
         var allPages = Enumerable.Range(0, source.PageCount).ToList();
-        await document.InsertPagesAsync(atIndex, source, allPages, ct);
-        // Kept open after insertion; the source is recorded only once the insert succeeds, so a
-        // failed insert leaves it undisposed.
+        try
+        {
+            await document.InsertPagesAsync(atIndex, source, allPages, ct);
+        }
+        catch
+        {
+            // No page refers to a source whose insert failed, so it is released at once.
+            await source.DisposeAsync();
+            throw;
+        }
+        // Kept open after insertion; the source is recorded only once the insert succeeds.
         _insertSources.Add(source);
         return allPages.Count;
     }
