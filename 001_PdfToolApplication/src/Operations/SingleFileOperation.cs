@@ -34,10 +34,14 @@ public abstract class SingleFileOperation<TOptions> : IPdfOperation
 
         var outputName = Parameter<string>(context, "OutputName");
         // The name must contain {0} because string.Format later puts the input's base name there;
-        // other braces in the name would make Format throw.
+        // other braces in the name would make Format throw, so they are refused here.
         if (outputName is null || !outputName.Contains("{0}", StringComparison.Ordinal))
         {
             errors.Add("The output name must contain {0}.");
+        }
+        else if (outputName.Replace("{0}", "", StringComparison.Ordinal).IndexOfAny(['{', '}']) >= 0)
+        {
+            errors.Add("The output name may hold no braces other than {0}.");
         }
 
         // Options of the wrong type read as missing, because the "as" cast gives null.
