@@ -198,9 +198,9 @@ public sealed partial class DictionaryFieldMapper : IFieldMapper
         var sb = new StringBuilder(expanded.Length);
         foreach (var ch in expanded)
         {
-            // Only the listed lowercase accented vowels are folded, so "città" reaches the "citta"
-            // key.
-            var c = ch switch
+            // Only the listed accented vowels are folded, in either case, so "città" and "CITTÀ"
+            // reach the "citta" key.
+            var c = char.ToLowerInvariant(ch) switch
             {
                 'à' or 'á' => 'a',
                 'è' or 'é' => 'e',
