@@ -28,7 +28,6 @@ public sealed class MergeDocumentsUseCase
         var openedSources = new List<IPdfDocument>();
         try
         {
-            IPdfDocument document;
             // Every source is opened before any page is copied, so an unreadable file fails before
             // the output is created.
             foreach (var source in sourcePaths)
@@ -36,8 +35,7 @@ public sealed class MergeDocumentsUseCase
                 openedSources.Add(await _documentFactory.OpenAsync(source, cancellationToken: ct));
             }
 
-            document = await _documentFactory.CreateEmptyAsync(ct);
-            var output = document;
+            var output = await _documentFactory.CreateEmptyAsync(ct);
             await using var outputScope = output.ConfigureAwait(false);
             foreach (var source in openedSources)
             {

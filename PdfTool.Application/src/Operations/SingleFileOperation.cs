@@ -26,13 +26,13 @@ public abstract class SingleFileOperation<TOptions> : IPdfOperation
             errors.Add("The input file does not exist: " + context.InputFilePaths[0]);
         }
 
-        var outputFolder = Parameter<string>(context, "OutputFolder");
+        var outputFolder = Parameter<string>(context, OperationParameters.OutputFolder);
         if (outputFolder is null || !Directory.Exists(outputFolder))
         {
             errors.Add("The output folder does not exist.");
         }
 
-        var outputName = Parameter<string>(context, "OutputName");
+        var outputName = Parameter<string>(context, OperationParameters.OutputName);
         // The name must contain {0} because string.Format later puts the input's base name there;
         // other braces in the name would make Format throw, so they are refused here.
         if (outputName is null || !outputName.Contains("{0}", StringComparison.Ordinal))
@@ -45,7 +45,7 @@ public abstract class SingleFileOperation<TOptions> : IPdfOperation
         }
 
         // Options of the wrong type read as missing, because the "as" cast gives null.
-        var options = Parameter<TOptions>(context, "Options");
+        var options = Parameter<TOptions>(context, OperationParameters.Options);
         if (options is null)
         {
             errors.Add("Missing options of type " + typeof(TOptions).Name + ".");
@@ -70,13 +70,13 @@ public abstract class SingleFileOperation<TOptions> : IPdfOperation
         var validation = Validate(context);
         if (!validation.IsValid)
         {
-            return OperationResult.Failure("invalid-input", string.Join(" ", validation.Errors));
+            return OperationResult.Failure(OperationErrorCodes.InvalidInput, string.Join(" ", validation.Errors));
         }
 
         var input = context.InputFilePaths[0];
-        var folder = Parameter<string>(context, "OutputFolder")!;
-        var name = string.Format(Parameter<string>(context, "OutputName")!, Path.GetFileNameWithoutExtension(input));
-        var options = Parameter<TOptions>(context, "Options")!;
+        var folder = Parameter<string>(context, OperationParameters.OutputFolder)!;
+        var name = string.Format(Parameter<string>(context, OperationParameters.OutputName)!, Path.GetFileNameWithoutExtension(input));
+        var options = Parameter<TOptions>(context, OperationParameters.Options)!;
 
         // A unique temporary name, so nothing in the folder is overwritten
         // while the engine writes.
@@ -103,7 +103,7 @@ public abstract class SingleFileOperation<TOptions> : IPdfOperation
             if (error is not null)
             {
                 Delete(temporary);
-                return OperationResult.Failure("engine", error);
+                return OperationResult.Failure(OperationErrorCodes.Engine, error);
             }
 
             // Progress reaches 100 only after the move has succeeded.
@@ -114,17 +114,17 @@ public abstract class SingleFileOperation<TOptions> : IPdfOperation
         catch (OperationCanceledException)
         {
             Delete(temporary);
-            return OperationResult.Failure("cancelled", "Cancelled.");
+            return OperationResult.Failure(OperationErrorCodes.Cancelled, "Cancelled.");
         }
         catch (Exception exception) when (exception is IOException or UnauthorizedAccessException)
         {
             Delete(temporary);
-            return OperationResult.Failure("file-system", exception.Message);
+            return OperationResult.Failure(OperationErrorCodes.FileSystem, exception.Message);
         }
         catch (Exception exception)
         {
             Delete(temporary);
-            return OperationResult.Failure("engine", exception.Message);
+            return OperationResult.Failure(OperationErrorCodes.Engine, exception.Message);
         }
     }
 

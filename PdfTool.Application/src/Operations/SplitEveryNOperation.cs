@@ -50,7 +50,7 @@ public sealed class SplitEveryNOperation : SingleFileOperation<SplitEveryNOption
         // PagesPerFile is at least 1 here, because ValidateOptions rejects smaller values before
         // this runs.
         var groups = SplitDocumentUseCase.GroupEveryNPages(pageCount, options.PagesPerFile);
-        var results = (await _splitter.SplitAsync(
+        var failures = (await _splitter.SplitAsync(
             source,
             groups,
             (_, pages) => Path.Combine(folder, SplitDocumentUseCase.FileNameFor(baseName, pages)),
@@ -59,6 +59,6 @@ public sealed class SplitEveryNOperation : SingleFileOperation<SplitEveryNOption
             .ToList();
         // Parts that were saved stay in the folder even if others fail; the base class then
         // deletes the whole temporary folder.
-        return results.Count == 0 ? null : string.Join(" ", results.Select(r => r.Error).Distinct());
+        return failures.Count == 0 ? null : string.Join(" ", failures.Select(r => r.Error).Distinct());
     }
 }

@@ -1,6 +1,6 @@
 namespace PdfTool.Domain.Watermarking;
 
-/// <summary>Parameters for adding header, footer, and page-number text via <see cref="IHeaderFooterService"/>.</summary>
+/// <summary>Parameters for adding header, footer, and page-number text via <see cref="IHeaderFooterStamper"/>.</summary>
 /// <param name="Entries">The slot/template pairs to apply.</param>
 /// <param name="FontFamily">The font family name used for all slots (e.g., "Arial", "Liberation Sans").</param>
 /// <param name="FontSize">The font size in points.</param>

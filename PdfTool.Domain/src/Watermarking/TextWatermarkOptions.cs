@@ -1,6 +1,6 @@
 namespace PdfTool.Domain.Watermarking;
 
-/// <summary>Parameters for adding a text watermark via <see cref="ITextWatermarkService"/>.</summary>
+/// <summary>Parameters for adding a text watermark via <see cref="ITextWatermarkApplier"/>.</summary>
 public sealed record TextWatermarkOptions(
     string Text,
     string FontFamily,
