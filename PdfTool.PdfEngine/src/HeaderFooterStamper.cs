@@ -36,7 +36,7 @@ public sealed class HeaderFooterStamper : IHeaderFooterStamper
             var font = new XFont(options.FontFamily, options.FontSize);
             var brush = XBrushes.Black;
             // Band height is 1.6 times the font size, e.g. 10 pt text gets a 16 pt band.
-            double required = options.FontSize * 1.6;
+            double bandHeight = options.FontSize * 1.6;
 
             foreach (int index in indexes)
             {
@@ -63,7 +63,7 @@ public sealed class HeaderFooterStamper : IHeaderFooterStamper
 
                     // Page numbers shown to the reader are one-based.
                     string text = ResolveTemplate(entry.Template, fileName, index + 1, document.PageCount);
-                    (XRect rect, XStringFormat format) = GetSlotLayout(entry.Slot, pageWidth, pageHeight, innerWidth, required);
+                    (XRect rect, XStringFormat format) = GetSlotLayout(entry.Slot, pageWidth, pageHeight, innerWidth, bandHeight);
                     gfx.DrawString(text, font, brush, rect, format);
                 }
             }

@@ -2,7 +2,6 @@ using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
 using PdfTool.Domain.Optimization;
 using SkiaSharp;
-using EncodedImageFormat = SkiaSharp.SKEncodedImageFormat;
 
 namespace PdfTool.PdfEngine;
 
@@ -120,7 +119,7 @@ public sealed class PdfCompressor : IPdfCompressor
             : null;
         SKBitmap output = gray ?? resized;
 
-        using SKData encoded = output.Encode(EncodedImageFormat.Jpeg, jpegQuality);
+        using SKData encoded = output.Encode(SKEncodedImageFormat.Jpeg, jpegQuality);
         byte[] newBytes = encoded.ToArray();
 
         // The new encoding is kept only if it is strictly smaller, so an image never grows.

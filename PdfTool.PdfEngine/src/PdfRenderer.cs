@@ -186,7 +186,7 @@ public sealed class PdfRenderer : IPdfRenderer
             // Rotating about the centre, with the output's width and height swapped for quarter
             // turns, keeps the image inside the new bounds.
             canvas.Translate(rotatedWidth / 2f, rotatedHeight / 2f);
-            canvas.RotateDegrees((float)(int)rotation);
+            canvas.RotateDegrees((int)rotation);
             canvas.Translate(-source.Width / 2f, -source.Height / 2f);
             canvas.DrawBitmap(source, 0, 0, SKSamplingOptions.Default);
             return output;

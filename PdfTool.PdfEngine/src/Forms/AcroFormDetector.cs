@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using PdfPage = PdfSharp.Pdf.PdfPage;
 
 
 namespace PdfTool.PdfEngine.Forms;
@@ -125,7 +124,7 @@ public sealed class AcroFormDetector : IFormDetector
         {
             // Records which page each annotation reference appears on; TryAdd keeps the first page
             // if the same reference is listed twice.
-            var annots = (document.Pages[p] as PdfPage)?.Elements.GetArray("/Annots");
+            var annots = document.Pages[p].Elements.GetArray("/Annots");
             if (annots is null)
             {
                 continue;
@@ -150,7 +149,7 @@ public sealed class AcroFormDetector : IFormDetector
             return mapped;
         }
         // Falls back to the widget's page reference, matching it against page object IDs.
-        var pageRef = ((PdfDictionary)field).Elements.GetReference("/P");
+        var pageRef = field.Elements.GetReference("/P");
         if (pageRef is not null)
         {
             for (var i = 0; i < document.PageCount; i++)
@@ -167,14 +166,13 @@ public sealed class AcroFormDetector : IFormDetector
 
     private static FieldBounds? GetBounds(PdfAcroField field)
     {
-        var dictionary = (PdfDictionary)field;
-        if (!dictionary.Elements.ContainsKey("/Rect"))
+        if (!field.Elements.ContainsKey("/Rect"))
         {
             return null;
         }
         // Rect corners may come in any order, so bounds are normalized to min and max on each
         // axis, e.g. (200,50,100,80) gives (100,50,200,80).
-        var rect = dictionary.Elements.GetRectangle("/Rect");
+        var rect = field.Elements.GetRectangle("/Rect");
         return new FieldBounds(
             Math.Min(rect.X1, rect.X2),
             Math.Min(rect.Y1, rect.Y2),
