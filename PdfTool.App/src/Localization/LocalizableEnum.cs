@@ -6,8 +6,8 @@ namespace PdfTool.App.Localization;
 /// Helpers to make an enum localizable in XAML. Provide a dictionary key convention
 /// `Enum_{Type}_{Value}` and a `LocalizedEntry<T>` that re-reads the title on language change.
 ///
-/// Example: `EnumOptions.For<ImageFormat>(loc)` produces entries whose Title is the
-/// localized label (`Enum_ImageFormat_Png`) for the current culture and updates when
+/// Example: `EnumOptions.For<ImageExportFormat>(loc)` produces entries whose Title is the
+/// localized label (`Enum_ImageExportFormat_Png`) for the current culture and updates when
 /// the user changes language.
 /// </summary>
 public static class EnumOptions
@@ -33,7 +33,7 @@ public sealed class LocalizedEntry<T> : ObservableObject
     }
 
     public T Value { get; }
-    /// <summary>Optional icon key (e.g. "BulletIcon").</summary>
+    /// <summary>Optional icon key (e.g. "Icon.Theme").</summary>
     public string? GlyphKey { get; }
     /// <summary>
     /// The label is not cached and is read again on every access, so it always reflects the current

@@ -14,7 +14,7 @@ public static class Loc
 }
 
 /// <summary>
-/// `{loc:Tr Dashboard_Title}` — a one-way binding on the current localizer's indexer.
+/// `{loc:Tr Home_Title}` — a one-way binding on the current localizer's indexer.
 /// </summary>
 [MarkupExtensionReturnType(typeof(object))]
 public sealed class TrExtension : MarkupExtension

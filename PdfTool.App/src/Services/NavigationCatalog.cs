@@ -5,7 +5,7 @@ namespace PdfTool.App.Services;
 
 /// <summary>
 /// Every navigable page, in sidebar order. <see cref="NavigationItem.IsAvailable"/> is false
-/// for the deferred tools (OCR / SmartSplit).
+/// for the tools not available in this version (OCR / SmartSplit).
 /// </summary>
 public static class NavigationCatalog
 {
