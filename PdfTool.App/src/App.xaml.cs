@@ -43,7 +43,6 @@ public partial class App : System.Windows.Application
     {
         // Bindings format numbers and dates with the xml:lang language, which WPF does not take
         // from the operating system. Follow the OS culture instead.
-        var culture = CultureInfo.CurrentUICulture;
         // Must run before any element is created, because elements created earlier keep the
         // default language. This override can be registered only once per type.
         FrameworkElement.LanguageProperty.OverrideMetadata(typeof(FrameworkElement),
@@ -69,16 +68,16 @@ public partial class App : System.Windows.Application
         UserDataMigration.Run(ProductInfo.LegacyUserDataFolder, ProductInfo.UserDataFolder, log);
 
         var settings = new JsonSettingsService();
-        var localizationInitial = new LocalizationService(culture);
+        var localization = new LocalizationService(CultureInfo.CurrentUICulture);
         // A saved language overrides the OS culture. Loc.Service is set before the container is
         // built, so view models see the final language when they are constructed.
-        localizationInitial.SetLanguage(settings.Current.Language);
-        Loc.Service = localizationInitial;
+        localization.SetLanguage(settings.Current.Language);
+        Loc.Service = localization;
 
         var services = new ServiceCollection();
         // Settings and localization are built before the container and registered as instances, so
         // the container shares the very objects configured above.
-        ConfigureServices(services, settings, localizationInitial, log);
+        ConfigureServices(services, settings, localization, log);
         _serviceProvider = services.BuildServiceProvider();
 
         // The theme is applied before MainWindow is resolved, so the window never shows in the

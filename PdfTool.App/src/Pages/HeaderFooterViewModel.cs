@@ -26,8 +26,8 @@ public sealed partial class HeaderFooterViewModel : ObservableObject
     [ObservableProperty] private string _footerCenter = "{page} / {pages}";
     [ObservableProperty] private string _footerRight = "";
 
-    [ObservableProperty] private string _fontFamily = "Arial";
-    [ObservableProperty] private double _fontSize = 9;
+    [ObservableProperty] private string _fontFamily = HeaderFooterOptions.Default.FontFamily;
+    [ObservableProperty] private double _fontSize = HeaderFooterOptions.Default.FontSize;
 
     [ObservableProperty] private string? _optionsError;
     /// <summary>
@@ -126,11 +126,10 @@ public sealed partial class HeaderFooterViewModel : ObservableObject
         try
         {
             var options = new HeaderFooterOptions(entries, FontFamily, FontSize, pages);
-            // The run cannot be cancelled from this screen. Output.Path is non-null here because
-            // CanApply requires Output.HasPath.
-            var save = await _stamper.ApplyAsync(sourcePath, options, Output.Path!, CancellationToken.None);
+            // The run cannot be cancelled from this screen.
+            var save = await _stamper.ApplyAsync(sourcePath, options, Output.Path, CancellationToken.None);
             Result = save.Success
-                ? new UserMessage(MessageSeverity.Success, _loc["HeaderFooter_Result_Success"], null, null, Output.Path!)
+                ? new UserMessage(MessageSeverity.Success, _loc["HeaderFooter_Result_Success"], null, null, Output.Path)
                 : _messages.OperationFailed("HeaderFooter_Result_Failed", save.Error);
         }
         catch (Exception ex)

@@ -1,5 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using UiMedia = System.Windows.Media;
+using System.Windows.Media.Imaging;
 
 namespace PdfTool.App.Pages;
 
@@ -19,7 +19,7 @@ public sealed partial class PageThumbnailViewModel : ObservableObject
 
     public int DisplayNumber => PageIndex + 1;
     public string AccessibleName { get; }
-    [ObservableProperty] private UiMedia.Imaging.BitmapSource? _thumbnail;
+    [ObservableProperty] private BitmapSource? _thumbnail;
     /// <summary>
     /// Starts true, so a new page reads as loading until this is cleared.
     /// </summary>

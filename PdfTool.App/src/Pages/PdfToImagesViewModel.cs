@@ -101,7 +101,7 @@ public sealed partial class PdfToImagesViewModel : ObservableObject
         // write. It uses the trimmed prefix and the full page count so the overwrite check matches
         // the real output files.
         var plannedFiles = (pages ?? Enumerable.Range(0, Source.PageCount).ToList())
-            .Select(i => Path.Combine(Output.Path!,
+            .Select(i => Path.Combine(Output.Path,
                 PdfToImagesExporter.FileNameFor(prefix, i, Source.PageCount, Format)))
             .ToList();
         // The user is asked only when at least one planned file already exists. Declining cancels
@@ -120,7 +120,7 @@ public sealed partial class PdfToImagesViewModel : ObservableObject
 
         try
         {
-            var options = new PdfToImagesOptions(pages, Dpi, Format, JpegQuality, Output.Path!, prefix);
+            var options = new PdfToImagesOptions(pages, Dpi, Format, JpegQuality, Output.Path, prefix);
             var outcomes = await _exporter.ExportAsync(path, options, CancellationToken.None);
             var successes = outcomes.Count(r => r.Success);
             var failures = outcomes.Count - successes;

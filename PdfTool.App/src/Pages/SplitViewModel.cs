@@ -221,7 +221,7 @@ public sealed partial class SplitViewModel : ObservableObject, INavigationAware
 
         // The output folder resolves to the source file's folder until the user picks one, so
         // this is the folder the result will name rather than somewhere it leaves unconfirmed.
-        string folder = Output.HasPath ? Output.Path! : Source.Folder ?? "";
+        string folder = Output.HasPath ? Output.Path : Source.Folder ?? "";
         string baseName = Source.BaseName ?? "";
         destinations = groups.Select(group => Path.Combine(folder, SplitDocumentUseCase.FileNameFor(baseName, group))).ToList();
         return true;

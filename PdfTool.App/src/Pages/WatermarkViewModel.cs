@@ -116,8 +116,7 @@ public sealed partial class WatermarkViewModel : ObservableObject
             var options = new TextWatermarkOptions(
                 Text.Trim(), FontFamily, FontSize, Math.Clamp(OpacityPercent, 0, 100) / 100.0,
                 RotationDegrees, Position, Tiled, BehindContent, targets);
-            // The path is non-null here because CanApply requires Output.HasPath.
-            var result = await _applier.ApplyAsync(input, options, Output.Path!, CancellationToken.None);
+            var result = await _applier.ApplyAsync(input, options, Output.Path, CancellationToken.None);
             Result = result.Success
                 ? new UserMessage(MessageSeverity.Success, _loc["Watermark_Result_Success"], null, null, Output.Path, null)
                 : _messages.OperationFailed("Watermark_Result_Failed", result.Error);
