@@ -2,7 +2,7 @@ using PdfTool.Domain.Documents;
 
 namespace PdfTool.Application.Documents;
 
-// Drives the session's open/save/insert sub-flows. The held document is owned
+// Drives the workspace's open, save and insert flows. The held document is owned
 // by the workspace; closing the workspace disposes it.
 public sealed class DocumentWorkspaceService : IAsyncDisposable
 {
@@ -25,7 +25,7 @@ public sealed class DocumentWorkspaceService : IAsyncDisposable
     }
 
     // Overwrites the document's own file; refuses a document with no file
-    // (those go through Save As). This is the design's In-Place save path.
+    // (those go through Save As).
     public Task<SaveResult> SaveAsync(CancellationToken ct)
     {
         var document = RequireDocument();

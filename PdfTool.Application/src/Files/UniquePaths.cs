@@ -1,6 +1,6 @@
 namespace PdfTool.Application.Files;
 
-// Naming of commit's outputs: clashes become " (n)" rather than overwriting.
+// Naming of operation outputs: clashes become " (n)" rather than overwriting.
 public static class UniquePaths
 {
     /// <summary>

@@ -1,7 +1,7 @@
 namespace PdfTool.Application.Operations;
 
 // Identities the CLI's exit-code table is keyed on. These are part of the
-// session contract, so the values are fixed — GUI and CLI agree by reading
+// operations' contract, so the values are fixed — GUI and CLI agree by reading
 // the same constants, never by matching message text.
 public static class OperationErrorCodes
 {

@@ -3,7 +3,7 @@ using PdfTool.Domain.Documents;
 namespace PdfTool.Domain.Conversion;
 
 /// <summary>
-/// Image order in imagePaths presumably sets page order; outcome reported via SaveResult.
+/// Image order in imagePaths sets page order; the outcome is reported via SaveResult.
 /// </summary>
 public interface IImagesToPdfConverter
 {
